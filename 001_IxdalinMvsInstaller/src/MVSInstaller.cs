@@ -206,7 +206,6 @@ namespace Ixdalin.Mvs.Installer
             // 
             // eventLogInstallerDiagnostics
             // 
-            this.eventLogInstallerDiagnostics.CategoryCount = 0;
             this.eventLogInstallerDiagnostics.CategoryResourceFile = null;
             this.eventLogInstallerDiagnostics.Log = "Ixdalin.ExtDiagnostics";
             this.eventLogInstallerDiagnostics.MessageResourceFile = null;
