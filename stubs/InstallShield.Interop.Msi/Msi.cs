@@ -64,7 +64,7 @@ namespace InstallShield.Interop
 
          public void SetInteger(int field, int value) => fields[field] = value;
 
-         public string GetString(int field) => Convert.ToString(fields[field]) ?? string.Empty;
+         public string GetString(int field) => Convert.ToString(fields[field]);
 
          public int GetInteger(int field) => Convert.ToInt32(fields[field]);
 
