@@ -15,6 +15,9 @@ namespace SetupToolkit.Tests
         private readonly string database;
         private readonly List<string> messages = new List<string>();
 
+        /// <summary>How an error message that asks Abort, Retry or Ignore is recorded.</summary>
+        private static readonly string Prompt = (int)(Msi.InstallMessage.musgError | Msi.InstallMessage.musgAbortRetryIgnore) + ": ";
+
         public CustomActionTests()
         {
             database = Path.Combine(Directory.CreateDirectory(Path.Combine(server, "SQLEXPRESS")).FullName, "Logbook");
@@ -68,7 +71,7 @@ namespace SetupToolkit.Tests
             Assert.All(deltas, delta => Assert.InRange(delta, 0, 1000));
             Assert.Equal(1000, deltas.Sum());
             Assert.Equal(
-                new[] { "progress: 0 1000 0 0", "action: Creating the logbook database", "progress: 1 1 0 0", "progress: 2 950 0 0", "progress: 2 950 0 0" },
+                new[] { "progress: 0 1000 0 0", "action: Creating the logbook database", "progress: 1 1 0 0", "progress: 2 950 0 0" },
                 progress.Skip(3 + deltas.Length));
         }
 
@@ -105,28 +108,28 @@ namespace SetupToolkit.Tests
         public void AFailureAsksAbortRetryIgnoreAndActsOnTheAnswer()
         {
             Assert.Equal(1602, CreateSchema("a|b", message => Msi.Id.Abort));
-            Assert.Contains("2: Error in DBManager: Create or migrate Logbook failed.\nDbManagerManaged::DbManagerManaged() failed\nCustomData has incorrect parameter count", messages);
+            Assert.Contains(Prompt + "Error in DBManager: Create or migrate Logbook failed.\nDbManagerManaged::DbManagerManaged() failed\nCustomData has incorrect parameter count", messages);
 
-            Assert.Equal(0, CreateSchema(Data("HOSTSQLEXPRESS"), message => message.StartsWith("2: ") ? Msi.Id.Ignore : 0));
-            Assert.Contains(messages, m => m.StartsWith("2: ") && m.EndsWith("Wrong instance format. dbmsInstance: HOSTSQLEXPRESS"));
+            Assert.Equal(0, CreateSchema(Data("HOSTSQLEXPRESS"), message => message.StartsWith(Prompt) ? Msi.Id.Ignore : 0));
+            Assert.Contains(messages, m => m.StartsWith(Prompt) && m.EndsWith("Wrong instance format. dbmsInstance: HOSTSQLEXPRESS"));
             Assert.False(File.Exists(database));
 
             messages.Clear();
-            Assert.Equal(1602, CreateSchema("/nonexistent/Ixdalin.Core.dll|x|HOST\\SQLEXPRESS|Logbook|inst", message => message.StartsWith("2: ") ? Msi.Id.Abort : 0));
+            Assert.Equal(1602, CreateSchema("/nonexistent/Ixdalin.Core.dll|x|HOST\\SQLEXPRESS|Logbook|inst", message => message.StartsWith(Prompt) ? Msi.Id.Abort : 0));
             Assert.Contains("info: Сreation aborted by user", messages);
 
             // Retry tries again: here the instance is there by the second try.
             messages.Clear();
             Assert.Equal(0, CreateSchema(Data(@"HOST\LATE"), message =>
             {
-                if (!message.StartsWith("2: "))
+                if (!message.StartsWith(Prompt))
                 {
                     return 0;
                 }
                 Directory.CreateDirectory(Path.Combine(server, "LATE"));
                 return Msi.Id.Retry;
             }));
-            Assert.Equal(1, messages.Count(m => m.StartsWith("2: ")));
+            Assert.Equal(1, messages.Count(m => m.StartsWith(Prompt)));
             Assert.True(File.Exists(Path.Combine(server, "LATE", "Logbook")));
         }
 

@@ -61,7 +61,7 @@ namespace DbSchemaManagerActionCombined
                            record.SetString(0, "Error in DBManager: Create or migrate Logbook failed.\n" + errorMessage);
                            // The combined flags ask for an error dialog with Abort, Retry and
                            // Ignore buttons, and the returned button drives the loop.
-                           msgButton = install.ProcessMessage(InstallShield.Interop.Msi.InstallMessage.musgFatalExit | InstallShield.Interop.Msi.InstallMessage.musgAbortRetryIgnore, record);
+                           msgButton = install.ProcessMessage(InstallShield.Interop.Msi.InstallMessage.musgError | InstallShield.Interop.Msi.InstallMessage.musgAbortRetryIgnore, record);
                         }
 
                         if (msgButton == InstallShield.Interop.Msi.Id.Abort)

@@ -165,9 +165,6 @@ namespace DbSchemaManagerActionCombined
          progressRec.SetInteger(1, 2);
          // Adds 950 ticks to move the bar near the end of the range.
          progressRec.SetInteger(2, MaxProgressPermill - 50);
-         install.ProcessMessage(InstallMessage.musgProgressData, progressRec);
-
-         // Sends the same record a second time and uses only that reply to record a cancel.
          if (install.ProcessMessage(InstallMessage.musgProgressData, progressRec) == Id.Cancel)
          {
             isUserCanceled = true;

@@ -55,7 +55,7 @@ namespace CustomActionHost
                   return Msi.Id.Cancel;
                }
                return 0;
-            case (int)Msi.InstallMessage.musgFatalExit:
+            case (int)Msi.InstallMessage.musgError:
                Console.WriteLine(record.GetString(0));
                Console.Write("Abort, Retry or Ignore? [A/R/I] ");
                string answer = (Console.ReadLine() ?? "A").Trim().ToUpperInvariant();

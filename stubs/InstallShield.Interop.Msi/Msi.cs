@@ -20,7 +20,7 @@ namespace InstallShield.Interop
 
       public enum InstallMessage
       {
-         musgFatalExit = 0,
+         musgError = 0x01000000,
          musgAbortRetryIgnore = 2,
          musgInfo = 0x04000000,
          musgActionStart = 0x08000000,
