@@ -180,7 +180,7 @@ namespace Ixdalin.Mvs.Installer
             new System.Diagnostics.CounterCreationData("Size Input", "Size in Pixel (width*height)", System.Diagnostics.PerformanceCounterType.NumberOfItems32),
             new System.Diagnostics.CounterCreationData("Size Output", "Size in Pixel (width*height)", System.Diagnostics.PerformanceCounterType.NumberOfItems32),
             new System.Diagnostics.CounterCreationData("Delay", "Delay reported by client", System.Diagnostics.PerformanceCounterType.NumberOfItems32),
-            new System.Diagnostics.CounterCreationData("Requests/s", "Client requests", System.Diagnostics.PerformanceCounterType.NumberOfItems32)});
+            new System.Diagnostics.CounterCreationData("Requests/s", "Client requests", System.Diagnostics.PerformanceCounterType.RateOfCountsPerSecond64)});
             // 
             // performanceCounterInstallerNullTrans
             // 
