@@ -165,8 +165,8 @@ namespace DbSchemaManagerActionCombined
 
             // The three by-ref strings receive, in order, the create, migrate and rollback
             // descriptions shown in the installer.
-            Type[] dbSchemaRollbackStringsArgs = { typeof(string).MakeByRefType(), typeof(string).MakeByRefType(), typeof(string).MakeByRefType() };
-            dbSchemaGetResourceStrings = dbSchemaType.GetMethod("GetResourceStrings", dbSchemaRollbackStringsArgs);
+            Type[] dbSchemaResourceStringsArgs = { typeof(string).MakeByRefType(), typeof(string).MakeByRefType(), typeof(string).MakeByRefType() };
+            dbSchemaGetResourceStrings = dbSchemaType.GetMethod("GetResourceStrings", dbSchemaResourceStringsArgs);
             if (dbSchemaGetResourceStrings == null)
             {
                throw new Exception("Failed to load the method: DbSchemaGetResourceStrings");
