@@ -146,7 +146,7 @@ namespace DbSchemaManagerActionCombined
 
                   bool rollbackNeeded = false;
 
-                  int currentProgressPermill = 0;
+                  int currentProgressPermill = SetupProgress.DefaultProgressPermill;
                   bool finished = false;
                   // Polls until the worker reports finished or the user cancels. Cancel is only
                   // noticed between polls, up to CheckDelay apart.
@@ -192,7 +192,7 @@ namespace DbSchemaManagerActionCombined
 
                      dbManager.StartLogbookRollback();
 
-                     int currentRollbackPermill = 0;
+                     int currentRollbackPermill = SetupProgress.DefaultProgressPermill;
 
                      finished = false;
                      while (true)
