@@ -322,8 +322,8 @@ namespace Ixdalin.Mvs.Installer
                         {
                             try
                             {
-                                ObjectState start = site.Start();
-                                Console.WriteLine(string.Format(Properties.Resources.SiteStarted, site.Name, start));
+                                ObjectState state = site.Start();
+                                Console.WriteLine(string.Format(Properties.Resources.SiteStarted, site.Name, state));
                             }
                             catch (Exception ex)
                             {
